@@ -1,0 +1,22 @@
+using System;
+using System.Linq;
+
+static partial class Program
+{
+    static int Main(string[] args)
+    {
+        if (args.Length < 2)
+        {
+            Console.WriteLine("usage: example docker|smo|hyperv|vmware|azure <host> [options]");
+            return 1;
+        }
+        var rest = args.Skip(2).ToArray();
+        switch (args[0].ToLowerInvariant())
+        {
+            default:
+                Console.WriteLine("Unknown checker " + args[0]);
+                return 1;
+        }
+        return 0;
+    }
+}
