@@ -13,6 +13,7 @@ static partial class Program
         var rest = args.Skip(2).ToArray();
         switch (args[0].ToLowerInvariant())
         {
+            case "azure": Azure(args[1], rest); break;
             default:
                 Console.WriteLine("Unknown checker " + args[0]);
                 return 1;
