@@ -14,6 +14,7 @@ static partial class Program
         switch (args[0].ToLowerInvariant())
         {
             case "azure": Azure(args[1], rest); break;
+            case "smo": Smo(args[1], rest); break;
             default:
                 Console.WriteLine("Unknown checker " + args[0]);
                 return 1;
