@@ -16,6 +16,7 @@ static partial class Program
             case "azure": Azure(args[1], rest); break;
             case "smo": Smo(args[1], rest); break;
             case "hyperv": HyperV(args[1], rest); break;
+            case "docker": Docker(args[1], rest); break;
             default:
                 Console.WriteLine("Unknown checker " + args[0]);
                 return 1;

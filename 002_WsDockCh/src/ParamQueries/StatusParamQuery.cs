@@ -22,9 +22,9 @@ namespace WsDockCh.ParamQueries
             var request = new RestRequest("/containers/{id}/json");
             request.AddUrlSegment("id", containerName);
             var response = client.Execute<ContainerInfo>(request);
-            // Only transport-level completion is checked here; the Docker status string is read
-            // only when the request completed.
-            if (response.ResponseStatus != ResponseStatus.Completed)
+            // An HTTP error (such as 404 for an unknown container) fails too; the Docker status
+            // string is read only when the request succeeded.
+            if (!response.IsSuccessful)
             {
                 result.Success = false;
                 // Prefer the HTTP status text plus any body, then the client's own error, so the
