@@ -17,6 +17,7 @@ static partial class Program
             case "smo": Smo(args[1], rest); break;
             case "hyperv": HyperV(args[1], rest); break;
             case "docker": Docker(args[1], rest); break;
+            case "vmware": VMware(args[1], rest); break;
             default:
                 Console.WriteLine("Unknown checker " + args[0]);
                 return 1;
