@@ -11,22 +11,26 @@ namespace WsDockCh
     /// </summary>
     internal class DockerWorker
     {
+        private class PostedQuery
+        {
+            public string Host;
+            public string Container;
+            public string QueryString;
+            public string QueryID;
+            // Seconds.
+            public int Timeout;
+        }
+
         private readonly ConcurrentDictionary<string, DockerConnection> connections =
             new ConcurrentDictionary<string, DockerConnection>(StringComparer.OrdinalIgnoreCase);
 
         private readonly ConcurrentDictionary<string, IResult> results = new ConcurrentDictionary<string, IResult>();
 
-        // Timeout in seconds.
-        private readonly BlockingCollection<(string Host, string Container, string Query, string ID, int Timeout)> queries =
-            new BlockingCollection<(string, string, string, string, int)>();
+        private readonly BlockingCollection<PostedQuery> queries = new BlockingCollection<PostedQuery>();
 
         public DockerWorker()
         {
-            new Thread(() =>
-            {
-                foreach (var query in queries.GetConsumingEnumerable())
-                    results[query.ID] = Run(query.Host, query.Container, query.Query, query.Timeout);
-            }) { IsBackground = true }.Start();
+            new Thread(Work) { IsBackground = true }.Start();
         }
 
         public void AddConnection(ConnectionProperties properties)
@@ -39,35 +43,61 @@ namespace WsDockCh
         /// </summary>
         public DockerConnection GetConnection(string host)
         {
-            connections.TryGetValue(host, out var connection);
+            DockerConnection connection;
+            connections.TryGetValue(host, out connection);
             return connection;
         }
 
         public void Query(string host, string containerName, string query, string queryID, int timeout)
         {
-            queries.Add((host, containerName, query, queryID, timeout));
+            queries.Add(new PostedQuery { Host = host, Container = containerName, QueryString = query, QueryID = queryID, Timeout = timeout });
         }
 
-        public int GetResultsCount() => results.Count;
+        public int GetResultsCount()
+        {
+            return results.Count;
+        }
 
-        public void ClearResults() => results.Clear();
+        public void ClearResults()
+        {
+            results.Clear();
+        }
 
-        public bool IsQueryCompleted(string queryID) => results.ContainsKey(queryID);
+        public bool IsQueryCompleted(string queryID)
+        {
+            return results.ContainsKey(queryID);
+        }
 
-        public IResult GetResult(string queryID) => results.TryGetValue(queryID, out var result) ? result : null;
+        public IResult GetResult(string queryID)
+        {
+            IResult result;
+            return results.TryGetValue(queryID, out result) ? result : null;
+        }
 
-        public void Stop() => queries.CompleteAdding();
+        public void Stop()
+        {
+            queries.CompleteAdding();
+        }
 
-        private IResult Run(string host, string containerName, string query, int timeout)
+        private void Work()
+        {
+            foreach (var query in queries.GetConsumingEnumerable())
+                results[query.QueryID] = Run(query);
+        }
+
+        private IResult Run(PostedQuery query)
         {
             var message = "Unknown query";
-            if (GetConnection(host) is not DockerConnection connection)
-                message = $"No connection for {host} found";
-            else if (connection.Queries.TryGetValue(query, out var paramQuery))
+            var connection = GetConnection(query.Host);
+            IParamQuery paramQuery;
+            if (connection == null)
+                message = $"No connection for {query.Host} found";
+            else if (connection.Queries.TryGetValue(query.QueryString, out paramQuery))
+            {
                 try
                 {
-                    var task = Task.Run(() => paramQuery.Execute(containerName));
-                    if (task.Wait(TimeSpan.FromSeconds(timeout)))
+                    var task = Task.Run(() => paramQuery.Execute(query.Container));
+                    if (task.Wait(TimeSpan.FromSeconds(query.Timeout)))
                         return task.Result;
                     message = "Query timeouted";
                 }
@@ -75,7 +105,8 @@ namespace WsDockCh
                 {
                     message = e.GetBaseException().Message;
                 }
-            return new Result { Success = false, ErrorMessage = message, Query = query };
+            }
+            return new Result { Success = false, ErrorMessage = message, Query = query.QueryString };
         }
     }
 }

@@ -39,26 +39,40 @@ namespace WsSMOCh
             queries.Add(new Query { Instance = instance, DbName = dbName, QueryString = query, QueryID = queryID, Timeout = timeout });
         }
 
-        public int GetResultsCount() => results.Count;
+        public int GetResultsCount()
+        {
+            return results.Count;
+        }
 
-        public void ClearResults() => results.Clear();
+        public void ClearResults()
+        {
+            results.Clear();
+        }
 
-        public bool IsQueryCompleted(string queryID) => results.ContainsKey(queryID);
+        public bool IsQueryCompleted(string queryID)
+        {
+            return results.ContainsKey(queryID);
+        }
 
         public IResult GetResult(string queryID)
         {
-            results.TryGetValue(queryID, out var result);
+            IResult result;
+            results.TryGetValue(queryID, out result);
             return result;
         }
 
-        public void Stop() => queries.CompleteAdding();
+        public void Stop()
+        {
+            queries.CompleteAdding();
+        }
 
         private void Work()
         {
             while (!queries.IsCompleted)
             {
                 // Wakes at least once a second to drop idle connections.
-                if (queries.TryTake(out var query, 1000))
+                Query query;
+                if (queries.TryTake(out query, 1000))
                     results[query.QueryID] = Run(query);
                 DropIdleConnections();
             }
@@ -66,9 +80,11 @@ namespace WsSMOCh
 
         private IResult Run(Query query)
         {
-            if (!connections.TryGetValue(query.Instance, out var record))
+            ConnectionRecord record;
+            if (!connections.TryGetValue(query.Instance, out record))
                 return Failed(query, $"No connection for {query.Instance} found");
-            if (!record.Connection.Queries.TryGetValue(query.QueryString, out var paramQuery))
+            IParamQuery paramQuery;
+            if (!record.Connection.Queries.TryGetValue(query.QueryString, out paramQuery))
                 return Failed(query, "Unknown query");
             record.LastQueryTime = DateTime.UtcNow;
             var task = Task.Run(() => paramQuery.Execute(query.DbName, query.Timeout));
@@ -91,8 +107,11 @@ namespace WsSMOCh
             var idleSince = DateTime.UtcNow.AddSeconds(-InactivityTimeout);
             // A connection never queried has no LastQueryTime and stays.
             foreach (var pair in connections)
-                if (pair.Value.LastQueryTime < idleSince && connections.TryRemove(pair.Key, out var record))
+            {
+                ConnectionRecord record;
+                if (pair.Value.LastQueryTime < idleSince && connections.TryRemove(pair.Key, out record))
                     record.Connection.Disconnect();
+            }
         }
 
         private static IResult Failed(Query query, string message)

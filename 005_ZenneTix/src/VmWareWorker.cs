@@ -34,13 +34,22 @@ namespace ZenneTix
             public DateTime? LastQueryTime;
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public IResult Query(PostedQuery query) => Connection.Query(query.QueryString, query.VmName, query.Timeout);
+            public IResult Query(PostedQuery query)
+            {
+                return Connection.Query(query.QueryString, query.VmName, query.Timeout);
+            }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public void Disconnect() => Connection.Disconnect();
+            public void Disconnect()
+            {
+                Connection.Disconnect();
+            }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public void AllowVCenter(bool allowed) => Connection.VCenterAllowed = allowed;
+            public void AllowVCenter(bool allowed)
+            {
+                Connection.VCenterAllowed = allowed;
+            }
         }
 
         private readonly ConcurrentDictionary<string, ConnectionRecord> connections =
@@ -87,8 +96,8 @@ namespace ZenneTix
         /// </summary>
         public VmWConnection GetConnection(string host)
         {
-            connections.TryGetValue(host, out var record);
-            return record?.Connection;
+            ConnectionRecord record;
+            return connections.TryGetValue(host, out record) ? record.Connection : null;
         }
 
         public void Query(string host, string vmName, string query, string queryID, int timeout)
@@ -96,15 +105,25 @@ namespace ZenneTix
             queries.Add(new PostedQuery { Host = host, VmName = vmName, QueryString = query, QueryID = queryID, Timeout = timeout });
         }
 
-        public int GetResultsCount() => results.Count;
+        public int GetResultsCount()
+        {
+            return results.Count;
+        }
 
-        public void ClearResults() => results.Clear();
+        public void ClearResults()
+        {
+            results.Clear();
+        }
 
-        public bool IsQueryCompleted(string queryID) => results.ContainsKey(queryID);
+        public bool IsQueryCompleted(string queryID)
+        {
+            return results.ContainsKey(queryID);
+        }
 
         public IResult GetResult(string queryID)
         {
-            results.TryGetValue(queryID, out var result);
+            IResult result;
+            results.TryGetValue(queryID, out result);
             return result;
         }
 
@@ -119,7 +138,8 @@ namespace ZenneTix
         {
             while (!queries.IsCompleted)
             {
-                if (queries.TryTake(out var query, 1000))
+                PostedQuery query;
+                if (queries.TryTake(out query, 1000))
                     results[query.QueryID] = Run(query);
                 DropIdle();
             }
@@ -127,7 +147,8 @@ namespace ZenneTix
 
         private IResult Run(PostedQuery query)
         {
-            if (!connections.TryGetValue(query.Host, out var record))
+            ConnectionRecord record;
+            if (!connections.TryGetValue(query.Host, out record))
                 return new Result { Success = false, ErrorMessage = $"No connection for {query.Host} found", Query = query.QueryString };
             try
             {
@@ -152,7 +173,8 @@ namespace ZenneTix
             var idleSince = DateTime.UtcNow.AddSeconds(-InactivityTimeout);
             foreach (var pair in connections.Where(p => p.Value.LastQueryTime < idleSince).ToList())
             {
-                if (connections.TryRemove(pair.Key, out var record))
+                ConnectionRecord record;
+                if (connections.TryRemove(pair.Key, out record))
                     record.Disconnect();
             }
         }
