@@ -15,7 +15,7 @@ static partial class Program
             "Provisioning succeeded", "VM running");
         Cloud.AddVM("sub-1", "rg2", "db", "northeurope", "Standard_D2", "Succeeded",
             "Provisioning succeeded", "VM deallocated");
-        Cloud.AddMetric(web, @"\Memory\UsedMemory", DateTime.UtcNow.AddMinutes(-1), 1610612736d, 1.2e9);
+        Cloud.AddMetric(web, @"\Memory\UsedMemory", DateTime.UtcNow.AddMinutes(-1), 1610612736d);
 
         dynamic checker = new WsAzureCh.WsAzureCh();
         checker.AddHost(new WsAzureCh.ConnectionProperties

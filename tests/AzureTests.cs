@@ -18,8 +18,8 @@ namespace Tests
                 "Provisioning succeeded", "VM running");
             Cloud.AddVM("s1", "rg2", "db", "northeurope", "Standard_D2", "Succeeded",
                 "Provisioning succeeded", "VM deallocated");
-            Cloud.AddMetric(web, @"\Memory\UsedMemory", DateTime.UtcNow.AddMinutes(-2), 2147483648d, 1d);
-            Cloud.AddMetric(web, @"\Memory\UsedMemory", DateTime.UtcNow.AddMinutes(-9), 4294967296d, 1d);
+            Cloud.AddMetric(web, @"\Memory\UsedMemory", DateTime.UtcNow.AddMinutes(-2), 2147483648d);
+            Cloud.AddMetric(web, @"\Memory\UsedMemory", DateTime.UtcNow.AddMinutes(-9), 4294967296d);
             checker.AddHost(Props("pw"));
         }
 
@@ -67,7 +67,7 @@ namespace Tests
             // No metric values, and a value without a maximum, both give 0.
             Assert.Equal(new[] { 0d }, (double[])Tests.Host.Run(checker, "sub", @"rg2\db", "ramusage").Data);
             Cloud.AddMetric(Cloud.AddVM("s1", "rg3", "app", "westus", "A0", "Succeeded"),
-                @"\Memory\UsedMemory", DateTime.UtcNow, null, 5d);
+                @"\Memory\UsedMemory", DateTime.UtcNow, null);
             Assert.Equal(new[] { 0d }, (double[])Tests.Host.Run(checker, "sub", @"rg3\app", "ramusage").Data);
         }
 

@@ -58,11 +58,11 @@ namespace Microsoft.Azure
             return vm;
         }
 
-        public static void AddMetric(VirtualMachine vm, string metric, DateTime timestamp, double? maximum, double? average)
+        public static void AddMetric(VirtualMachine vm, string metric, DateTime timestamp, double? maximum)
         {
             if (!metrics.TryGetValue(vm.Id + "|" + metric, out var values))
                 metrics[vm.Id + "|" + metric] = values = new List<MetricValue>();
-            values.Add(new MetricValue { Timestamp = timestamp, Maximum = maximum, Average = average });
+            values.Add(new MetricValue { Timestamp = timestamp, Maximum = maximum });
         }
 
         internal static string Id(string subscription, string group, string name)
@@ -116,13 +116,13 @@ namespace Microsoft.Azure
             Token = token;
         }
 
-        public string SubscriptionId { get; }
+        internal string SubscriptionId { get; }
 
-        public string Token { get; }
+        internal string Token { get; }
     }
 
     public class CloudException : Exception
     {
-        public CloudException(string message) : base(message) { }
+        internal CloudException(string message) : base(message) { }
     }
 }

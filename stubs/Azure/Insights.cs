@@ -29,8 +29,6 @@ namespace Microsoft.Azure.Insights.Models
     {
         public DateTime Timestamp { get; set; }
 
-        public double? Average { get; set; }
-
         public double? Maximum { get; set; }
     }
 }

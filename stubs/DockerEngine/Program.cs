@@ -55,9 +55,8 @@ IResult Find(string id, Func<Container, object> answer) =>
     containers.FirstOrDefault(c => c.Id.StartsWith(id) || c.Name == id) is Container c
         ? Results.Json(answer(c)) : Results.Json(new { message = "No such container: " + id }, statusCode: 404);
 
-app.MapGet("/containers/json", (int? all) => containers.Where(c => all == 1 || c.State == "running")
-    .Select(c => new { c.Id, Names = new[] { "/" + c.Name }, c.Image, c.Command, c.State }));
-app.MapGet("/containers/{id}/json", (string id) => Find(id, c => new { c.Id, Name = "/" + c.Name, c.Image, State = new { Status = c.State } }));
+app.MapGet("/containers/json", () => containers.Select(c => new { c.Id, Names = new[] { "/" + c.Name }, c.Image, c.Command }));
+app.MapGet("/containers/{id}/json", (string id) => Find(id, c => new { State = new { Status = c.State } }));
 app.MapGet("/containers/{id}/stats", (string id) => Find(id, c =>
 {
     var now = DateTime.UtcNow;

@@ -38,7 +38,7 @@ namespace System.Management.Automation
     {
         private readonly object value;
 
-        public PSObject(object value) => this.value = value;
+        internal PSObject(object value) => this.value = value;
 
         public override string ToString() => value.ToString();
     }

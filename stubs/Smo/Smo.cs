@@ -12,7 +12,7 @@ namespace Microsoft.SqlServer.Management.Common
     /// </summary>
     public class ConnectionFailureException : Exception
     {
-        public ConnectionFailureException(string message, Exception innerException)
+        internal ConnectionFailureException(string message, Exception innerException)
             : base(message, innerException) { }
     }
 
@@ -68,23 +68,14 @@ namespace Microsoft.SqlServer.Management.Smo
     public enum DatabaseStatus
     {
         Normal = 1,
-        Restoring = 2,
-        RecoveryPending = 4,
-        Recovering = 8,
-        Suspect = 16,
         Offline = 32,
-        Inaccessible = 62,
-        Standby = 64,
-        Shutdown = 128,
-        EmergencyMode = 256,
         AutoClosed = 512
     }
 
     public enum DatabaseUserAccess
     {
         Multiple = 0,
-        Single = 1,
-        Restricted = 2
+        Single = 1
     }
 
     public class Database

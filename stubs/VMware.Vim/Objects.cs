@@ -4,7 +4,7 @@ using System;
 
 namespace VMware.Vim
 {
-    public enum VirtualMachinePowerState { poweredOff, poweredOn, suspended }
+    public enum VirtualMachinePowerState { poweredOff, poweredOn }
 
     public class VirtualMachine : EntityViewBase
     {

@@ -15,8 +15,8 @@ namespace VMware.Vim
         internal readonly HashSet<string> Sessions = new HashSet<string>();
         private int lastKey;
 
-        public readonly Dictionary<string, string> Users = new Dictionary<string, string>();
-        public string ApiVersion = "6.7.3", ApiType;
+        internal readonly Dictionary<string, string> Users = new Dictionary<string, string>();
+        internal string ApiVersion = "6.7.3", ApiType;
 
         /// <summary>
         /// Replaces any server of that machine name; API type "VirtualCenter" for a vCenter,

@@ -36,7 +36,7 @@ namespace VMware.Vim
 
     public class UserSession
     {
-        public string Key, UserName;
+        public string Key;
     }
 
     public class SessionManager : ViewBase
@@ -80,7 +80,7 @@ namespace VMware.Vim
         {
             if (userName == null || !server.Users.TryGetValue(userName, out var p) || p != password)
                 throw new InvalidOperationException("Cannot complete login due to an incorrect user name or password.");
-            session = new UserSession { Key = Guid.NewGuid().ToString(), UserName = userName };
+            session = new UserSession { Key = Guid.NewGuid().ToString() };
             lock (server.Sessions) server.Sessions.Add(session.Key);
             return session;
         }
@@ -155,22 +155,12 @@ namespace VMware.Vim
         public int? IntervalId, MaxSample;
     }
 
-    public class PerfEntityMetricBase
+    public class PerfEntityMetric
     {
-        public ManagedObjectReference Entity;
+        public PerfMetricIntSeries[] Value;
     }
 
-    public class PerfEntityMetric : PerfEntityMetricBase
-    {
-        public PerfMetricSeries[] Value;
-    }
-
-    public class PerfMetricSeries
-    {
-        public PerfMetricId Id;
-    }
-
-    public class PerfMetricIntSeries : PerfMetricSeries
+    public class PerfMetricIntSeries
     {
         public long[] Value;
     }
@@ -195,15 +185,14 @@ namespace VMware.Vim
         /// <summary>
         /// Gives the last MaxSample samples of each asked series.
         /// </summary>
-        public PerfEntityMetricBase[] QueryPerf(PerfQuerySpec[] querySpec)
+        public PerfEntityMetric[] QueryPerf(PerfQuerySpec[] querySpec)
         {
             return querySpec.Select(q => new PerfEntityMetric
             {
-                Entity = q.Entity,
                 Value = q.MetricId.Select(m =>
                 {
                     var values = server.Samples[Tuple.Create(q.Entity.Value, m.CounterId, m.Instance)];
-                    return new PerfMetricIntSeries { Id = m, Value = values.Skip(values.Count - (q.MaxSample ?? values.Count)).ToArray() };
+                    return new PerfMetricIntSeries { Value = values.Skip(values.Count - (q.MaxSample ?? values.Count)).ToArray() };
                 }).ToArray()
             }).ToArray();
         }

@@ -26,8 +26,8 @@ namespace Wmi
             All[name] = this;
         }
 
-        public string Username { get; }
-        public string Password { get; }
+        internal string Username { get; }
+        internal string Password { get; }
 
         /// <summary>
         /// The namespace at that path (e.g. root\virtualization\v2), made on first use.
@@ -65,9 +65,9 @@ namespace Wmi
             Properties = properties;
         }
 
-        public Namespace Owner { get; }
-        public string ClassName { get; }
+        internal Namespace Owner { get; }
+        internal string ClassName { get; }
 
-        public object this[string property] => Properties.TryGetValue(property, out var value) ? value : null;
+        internal object this[string property] => Properties.TryGetValue(property, out var value) ? value : null;
     }
 }

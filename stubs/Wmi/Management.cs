@@ -14,7 +14,7 @@ namespace System.Management
 {
     public class ManagementException : Exception
     {
-        public ManagementException(string message) : base(message) { }
+        internal ManagementException(string message) : base(message) { }
     }
 
     public class ConnectionOptions
@@ -29,7 +29,7 @@ namespace System.Management
     {
         public ObjectQuery(string queryString) { QueryString = queryString; }
 
-        public string QueryString { get; set; }
+        internal string QueryString { get; }
     }
 
     /// <summary>
@@ -42,9 +42,8 @@ namespace System.Management
 
         public ManagementScope(string path, ConnectionOptions options) { Path = path; Options = options; }
 
-        public string Path { get; }
-        public ConnectionOptions Options { get; }
-        public bool IsConnected => Namespace != null;
+        internal string Path { get; }
+        internal ConnectionOptions Options { get; }
 
         public void Connect()
         {
@@ -73,7 +72,7 @@ namespace System.Management
         /// </summary>
         public ManagementObjectCollection Get()
         {
-            if (!scope.IsConnected) scope.Connect();
+            if (scope.Namespace == null) scope.Connect();
             const RegexOptions options = RegexOptions.IgnoreCase | RegexOptions.Singleline;
             var wql = Regex.Match(query.QueryString, @"^\s*select\s+(.+?)\s+from\s+(\w+)(?:\s+where\s+(.*?))?\s*$", options);
             var where = wql.Groups[3].Value;
