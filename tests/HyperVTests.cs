@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class HyperVTests
+    public class HyperVTests : IDisposable
     {
         const string G1 = "6A1C0F3E-2B4D-4E5F-8A9B-0C1D2E3F4A5B", G2 = "7B2D1A4F-3C5E-4F60-9B0C-1D2E3F4A5B6C",
             G3 = "8C3E2B50-4D6F-4071-8C1D-2E3F4A5B6C7D";
@@ -32,7 +32,7 @@ namespace Tests
         // hv2 (version 2): "web" running with a processor limit, dynamic memory, two adapters, two
         // checkpoints and a disk beside an ISO; "db's" off. hv1 (version 1): "old" with a
         // checkpoint and a disk.
-        static WsVMMSCh Checker(string password = "pw")
+        static WsVMMSCh Checker()
         {
             var v2 = new Machine("hv2", "admin", "pw")[@"root\virtualization\v2"];
             v2.Add("Msvm_ComputerSystem", new { Name = "HV2", ElementName = "HV2", Caption = "Hosting Computer System", EnabledState = (ushort)2 });
@@ -66,9 +66,13 @@ namespace Tests
 
             var checker = new WsVMMSCh();
             foreach (var host in new[] { "hv2", "hv1", "nohost" })
-                checker.AddHost(new ConnectionProperties { MachineName = host, Username = "admin", Password = password });
+                checker.AddHost(new ConnectionProperties { MachineName = host, Username = "admin", Password = "pw" });
             return checker;
         }
+
+        readonly WsVMMSCh checker = Checker();
+
+        public void Dispose() => checker.StopWork();
 
         static IResult Run(WsVMMSCh checker, string item, string query, string host = "hv2") => (IResult)Host.Run(checker, host, item, query);
 
@@ -82,76 +86,61 @@ namespace Tests
         [Fact]
         public void EnumVMsListsTheVirtualMachinesOnly()
         {
-            var checker = Checker();
             var vms = checker.EnumVMs("HV2", 30).Cast<IVMEntry>().Select(e => $"{e.Name} {e.Guid} {e.State} {e.StateString}");
             Assert.Equal(new[] { $"web {G1} 2 Enabled", $"db's {G2} 3 Disabled" }, vms);
-            checker.StopWork();
         }
 
         [Fact]
         public void CpuIsScaledByTheLimit()
         {
-            var checker = Checker();
             Assert.Equal(new object[] { 80, 40 }, Data(checker, "web", "cpu"));
             Assert.Equal(new object[] { 60 }, Data(checker, "web", "CPUTotal"));
-            checker.StopWork();
         }
 
         [Fact]
         public void RamQueries()
         {
-            var checker = Checker();
             Assert.Equal(new object[] { 2048u, 4096u, 1024u, 2048u, true, 50 },
                 new[] { "RAMStartup", "RAMMax", "RAMMin", "RAMUsage", "RAMType", "RAMPercentage" }.SelectMany(q => Data(checker, "web", q)));
             Assert.Equal(new object[] { 100 }, Data(checker, "db's", "RAMPercentage"));
-            checker.StopWork();
         }
 
         [Fact]
         public void NicAddressesInDeviceIdOrder()
         {
-            var checker = Checker();
             Assert.Equal(new object[] { "00155D0A0B0C", "00155D010203" }, Data(checker, "web", "NICAddresses"));
-            checker.StopWork();
         }
 
         [Fact]
         public void SnapshotsOnBothVersions()
         {
-            var checker = Checker();
             var snapshots = Data(checker, "web", "Snapshots").Cast<ISnapshotData>().ToArray();
             Assert.Equal(new[] { "before", "after" }, snapshots.Select(s => s.Name));
             Assert.Equal(new DateTime(2025, 3, 1, 11, 0, 0, DateTimeKind.Utc), snapshots[0].DateTaken.ToUniversalTime());
             Assert.Equal("first", Data(checker, "old", "Snapshots", "hv1").Cast<ISnapshotData>().Single().Name);
-            checker.StopWork();
         }
 
         [Fact]
         public void VirtualDisksOnBothVersions()
         {
-            var checker = Checker();
             Func<string, string, string> disks = (vm, host) =>
                 string.Join(";", Data(checker, vm, "VirtualDisks", host).Cast<ILogicalDiskData>().Select(d => $"{d.FileName} {d.Capacity}"));
             Assert.Equal(@"C:\VMs\web.vhdx 1024", disks("web", "hv2"));
             Assert.Equal(@"D:\old.vhd 512", disks("old", "hv1"));
-            checker.StopWork();
         }
 
         [Fact]
         public void VmQueries()
         {
-            var checker = Checker();
             Assert.Equal(new object[] { 90u, "web", "Enabled", "OK" },
                 new[] { "VMUptime", "VMName", "VMStatus", "VMReplicationHealth" }.SelectMany(q => Data(checker, "web", q)));
             // The quote in the name is escaped in the WQL literal.
             Assert.Equal(new object[] { "Disabled" }, Data(checker, "db's", "VMStatus"));
-            checker.StopWork();
         }
 
         [Fact]
         public void FailuresAndResults()
         {
-            var checker = Checker();
             Assert.Equal("VM nope was not found", Run(checker, "nope", "VMStatus").ErrorMessage);
             Assert.Equal("Unknown query", Run(checker, "web", "Bogus").ErrorMessage);
             Assert.Equal("No connection for hv9 found", Run(checker, "web", "VMStatus", "hv9").ErrorMessage);
@@ -172,10 +161,9 @@ namespace Tests
         [Fact]
         public void WrongCredentialsAreRefused()
         {
-            var checker = Checker("wrong");
+            checker.AddHost(new ConnectionProperties { MachineName = "hv2", Username = "admin", Password = "wrong" });
             Assert.Equal("Access is denied.", Run(checker, "web", "VMStatus").ErrorMessage);
             Assert.Throws<UnauthorizedAccessException>(() => checker.EnumVMs("hv2", 30));
-            checker.StopWork();
         }
     }
 }
