@@ -25,7 +25,7 @@ namespace wsVMMSCh {
         protected IEnumerable<int> GetUsages(string vmGuid, ManagementScope scope)
         {
             // getting cpu limit
-            var cpuLimitQuery = string.Format(cpuLimitQueryTemplate, vmGuid);
+            var cpuLimitQuery = string.Format(cpuLimitQueryTemplate, EscapeWqlString(vmGuid));
             // Limit is divided by 100000, so a Limit of 50000 gives 0.5 and a reported load of 40
             // becomes 80.
             var limitResult = Utilities.GetEntries(scope, cpuLimitQuery, obj => Convert.ToInt32(obj["Limit"]) / 100000.0);
@@ -35,7 +35,7 @@ namespace wsVMMSCh {
             limit = limit == 0 ? 1.0 : limit;
 
             // adjusting cpu load percent
-            var cpuQuery = string.Format(cpuUsageQueryTemplate, vmGuid);
+            var cpuQuery = string.Format(cpuUsageQueryTemplate, EscapeWqlString(vmGuid));
             var result = Utilities.GetEntries(
                 scope, cpuQuery,
                 obj => new { DeviceID = obj["DeviceID"].ToString(), Load = (int)(Convert.ToInt32(obj["LoadPercentage"]) / limit) }

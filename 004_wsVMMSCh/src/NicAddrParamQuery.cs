@@ -39,13 +39,13 @@ where
 
         protected override void PerformQuery(string vmGuid, Result result, ManagementScope scope) {
             // getting network adapters
-            var synthEthPortQuery = string.Format(synthEthPortQueryTemplate, vmGuid);
+            var synthEthPortQuery = string.Format(synthEthPortQueryTemplate, EscapeWqlString(vmGuid));
             var synthEthPortResult = Utilities.GetEntries(
                 scope, synthEthPortQuery,
                 obj => new { ID = obj["DeviceID"].ToString(), Address = obj["PermanentAddress"].ToString() }
             );
             
-            var emuEthPortQuery = string.Format(emuEthPortQueryTemplate, vmGuid);
+            var emuEthPortQuery = string.Format(emuEthPortQueryTemplate, EscapeWqlString(vmGuid));
             var emuEthPortResult = Utilities.GetEntries(
                 scope, emuEthPortQuery,
                 obj => new { ID = obj["DeviceID"].ToString(), Address = obj["PermanentAddress"].ToString() }

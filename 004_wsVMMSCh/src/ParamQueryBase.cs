@@ -68,7 +68,7 @@ namespace wsVMMSCh {
             return vmGuid;
         }
 
-        private static string EscapeWqlString(string value) {
+        protected static string EscapeWqlString(string value) {
             if (value == null) {
                 return null;
             }

@@ -31,7 +31,7 @@ where
         /// The builder picks the column; each matching settings row adds one entry to Data.
         /// </summary>
         protected void GetRamValue<T>(string vmGuid, Result result, ManagementScope scope, Func<ManagementObject, T> builder) {
-            var ramQuery = string.Format(ramQueryTemplate, vmGuid);
+            var ramQuery = string.Format(ramQueryTemplate, EscapeWqlString(vmGuid));
             var data = Utilities.GetEntries(scope, ramQuery, builder);
             result.Data = data.Cast<object>().ToArray();
         }
@@ -113,7 +113,7 @@ where
         /// Reports NumberOfBlocks of the VM memory, one entry per row.
         /// </summary>
         protected override void PerformQuery(string vmGuid, Result result, ManagementScope scope) {
-            var ramUsageQuery = string.Format(RamParamQueryBase.ramUsageQueryTemplate, vmGuid);
+            var ramUsageQuery = string.Format(RamParamQueryBase.ramUsageQueryTemplate, EscapeWqlString(vmGuid));
             var usage = Utilities.GetEntries(scope, ramUsageQuery, obj => Convert.ToUInt32(obj["NumberOfBlocks"]));
             result.Data = usage.Cast<object>().ToArray();
         }
@@ -153,7 +153,7 @@ where
 
         protected override void PerformQuery(string vmGuid, Result result, ManagementScope scope) {
             // getting props that are necessary to calculate percentages
-            var ramQuery = string.Format(RamParamQueryBase.ramQueryTemplate, vmGuid);
+            var ramQuery = string.Format(RamParamQueryBase.ramQueryTemplate, EscapeWqlString(vmGuid));
             var memSettings = Utilities.GetEntries(
                 scope,
                 ramQuery,
@@ -167,7 +167,7 @@ where
             }
 
             // for dynamic ram ratio calculated as Usage / Max
-            var ramUsageQuery = string.Format(RamParamQueryBase.ramUsageQueryTemplate, vmGuid);
+            var ramUsageQuery = string.Format(RamParamQueryBase.ramUsageQueryTemplate, EscapeWqlString(vmGuid));
             // For example, 2048 blocks against a Limit of 4096 gives 50. A zero Limit turns the
             // double division into infinity and the conversion throws, which fails the result.
             result.Data = Utilities.GetEntries(scope, ramUsageQuery,

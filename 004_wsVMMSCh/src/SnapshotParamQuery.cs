@@ -36,7 +36,7 @@ Where
         /// listed oldest first.
         /// </summary>
         protected override void PerformQuery(string vmGuid, Result result, ManagementScope scope) {
-            var snapshotsQueryString = string.Format(snapshotsQueryTemplate, vmGuid);
+            var snapshotsQueryString = string.Format(snapshotsQueryTemplate, EscapeWqlString(vmGuid));
             var snapsData = Utilities.GetEntries(
                 scope,
                 snapshotsQueryString,
@@ -86,7 +86,7 @@ Where
         }
 
         protected override void PerformQuery(string vmGuid, Result result, ManagementScope scope) {
-            var snapshotsQueryString = string.Format(snapshotsQueryTemplate, vmGuid);
+            var snapshotsQueryString = string.Format(snapshotsQueryTemplate, EscapeWqlString(vmGuid));
             var snapsData = Utilities.GetEntries(
                 scope,
                 snapshotsQueryString,

@@ -22,7 +22,7 @@ namespace wsVMMSCh {
         /// Reports uptime in whole seconds.
         /// </summary>
         protected override void PerformQuery(string vmGuid, Result result, ManagementScope scope) {
-            var uptimeQueryStrng = string.Format(uptimeQueryTemplate, vmGuid);
+            var uptimeQueryStrng = string.Format(uptimeQueryTemplate, EscapeWqlString(vmGuid));
             // For example, 90500 ms becomes 90. The division is done on ulong before narrowing to
             // uint.
             var uptimeData = Utilities.GetEntries(

@@ -13,9 +13,8 @@ namespace wsVMMSCh {
         /// </summary>
         public static List<T> GetEntries<T>(ManagementScope scope, string queryString, Func<ManagementObject, T> builder) {
             var query = new ObjectQuery(queryString);
-            var searcher = new ManagementObjectSearcher(scope, query);
-
             var result = new List<T>();
+            using (var searcher = new ManagementObjectSearcher(scope, query))
             using (ManagementObjectCollection moCollection = searcher.Get()) {
                 foreach (ManagementObject mo in moCollection) {
                     using (mo) {

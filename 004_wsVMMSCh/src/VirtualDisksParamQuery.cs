@@ -30,7 +30,7 @@ namespace wsVMMSCh {
                 // placed in a WQL literal.
                 var instanceId = storageSettings["InstanceID"].ToString().Replace(string.Format(@"{0}\", vmGuid), "").Replace(@"\", @"\\");
                 var queryString = new ObjectQuery(string.Format(VirtualDisksParamQueryBase.virtualDiskQueryTemplate, instanceId));
-                var searcher = new ManagementObjectSearcher(scope, queryString);
+                using (var searcher = new ManagementObjectSearcher(scope, queryString))
                 using (ManagementObjectCollection moCollection = searcher.Get()) {
                     var disk = moCollection.Cast<ManagementObject>().FirstOrDefault();
                     if (disk != null) {
@@ -89,7 +89,7 @@ namespace wsVMMSCh {
                 // are doubled.
                 var instanceId = storageSettings["InstanceID"].ToString().Replace(string.Format(@"{0}\", vmGuid), "").Replace(@"\", @"\\");
                 var queryString = new ObjectQuery(string.Format(VirtualDisksParamQueryBase.virtualDiskQueryTemplate, instanceId));
-                var searcher = new ManagementObjectSearcher(scope, queryString);
+                using (var searcher = new ManagementObjectSearcher(scope, queryString))
                 using (ManagementObjectCollection moCollection = searcher.Get()) {
                     var disk = moCollection.Cast<ManagementObject>().FirstOrDefault();
                     if (disk != null) {

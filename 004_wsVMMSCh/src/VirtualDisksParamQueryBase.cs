@@ -50,7 +50,7 @@ where
             // not doubled again; a null GUID becomes an empty string.
             var safeGuid = (vmGuid ?? string.Empty).Replace("\\", "\\\\").Replace("'", "\\'");
             var fullVmQueryString = string.Format(vmQueryTemplate, safeGuid);
-            var vmSearcher = new ManagementObjectSearcher(scope, new ObjectQuery(fullVmQueryString));
+            using (var vmSearcher = new ManagementObjectSearcher(scope, new ObjectQuery(fullVmQueryString)))
             using (var vmResult = vmSearcher.Get())
             {
                 // A VM Name should match one machine only, so several matches are reported as a

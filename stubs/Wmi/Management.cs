@@ -59,12 +59,14 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly ManagementScope scope;
         private readonly ObjectQuery query;
 
         public ManagementObjectSearcher(ManagementScope scope, ObjectQuery query) { this.scope = scope; this.query = query; }
+
+        public void Dispose() { }
 
         /// <summary>
         /// SELECT a, b | * FROM class [WHERE p = 'v' AND p LIKE 'v%' ...]: names and values compare
