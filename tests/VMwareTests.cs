@@ -17,6 +17,7 @@ namespace Tests
     {
         static readonly string Vim = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/VMware.Vim/bin/Debug/net48/"));
         static Func<int> sessions;
+        static Action<int> latency;
         readonly dynamic c = new ZenneTix.ZenneTix { PowerCliRoot = Vim };
 
         public VMwareTests()
@@ -32,6 +33,7 @@ namespace Tests
         {
             var s = Server.Add(name, vCenter, "root", "pw");
             sessions = () => s.SessionCount;
+            latency = ms => s.Latency = ms;
             var h = s.AddHost("esx1", 8192);
             s.AddDatastore(h, "ds1", 1000, 250);
             s.AddDatastore(h, "ds2", 2000, 2000);
@@ -107,6 +109,12 @@ namespace Tests
             var vms = ((Array)c.EnumVMs("esx", 10)).Cast<object>().Select(Show);
             Assert.Equal("web 1 poweredOn 192.0.2.12 192.0.2.12;192.0.2.11;fe80::1|db 0 poweredOff n/a (tools are not running) n/a (tools are not running)",
                 string.Join("|", vms));
+            // A timed-out enumeration disconnects; the next call connects again.
+            latency(1500);
+            Assert.ThrowsAny<TimeoutException>(() => { c.EnumVMs("esx", 1); });
+            latency(0);
+            Assert.Equal(2, c.EnumVMs("esx", 10).Length);
+            Assert.True(new ZenneTix.ConnectionProperties { MachineName = "esx" }.Equals(new ZenneTix.ConnectionProperties { MachineName = "esx" }));
             Esx("vc", true);
             Add("vc");
             var e = Assert.ThrowsAny<Exception>(() => { c.EnumVMs("vc", 10); });

@@ -36,11 +36,11 @@ namespace ZenneTix
                 if (obj is ConnectionProperties)
                 {
                     var cp = (ConnectionProperties)obj;
-                    // Machine names compare case-insensitively, credentials exactly; a null
-                    // Username or Password throws here instead of returning false.
+                    // Machine names compare case-insensitively, credentials exactly; null
+                    // credentials equal only null ones.
                     if (!MachineName.Equals(cp.MachineName, StringComparison.OrdinalIgnoreCase) ||
-                        !Username.Equals(cp.Username, StringComparison.Ordinal) ||
-                        !Password.Equals(cp.Password, StringComparison.Ordinal))
+                        !string.Equals(Username, cp.Username, StringComparison.Ordinal) ||
+                        !string.Equals(Password, cp.Password, StringComparison.Ordinal))
                     {
                         return false;
                     }
@@ -52,9 +52,9 @@ namespace ZenneTix
 
         public override int GetHashCode()
         {
-            // Hashes only the machine name, which agrees with Equals as long as that name is never
-            // changed while the object is a dictionary key.
-            return MachineName.GetHashCode();
+            // Hashes only the machine name, ignoring case as Equals does, which agrees with Equals
+            // as long as that name is never changed while the object is a dictionary key.
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(MachineName);
         }
     }
 }

@@ -66,7 +66,7 @@ namespace ZenneTix
             catch (TargetInvocationException ex)
             {
                 result.Success = false;
-                result.ErrorMessage = ex.Message;
+                result.ErrorMessage = (ex.InnerException ?? ex).Message;
             }
             catch (MissingMethodException)
             {

@@ -74,8 +74,8 @@ namespace ZenneTix
 
 
         /// <summary>
-        /// Connects once per instance, then logs in again whenever there is no session or the
-        /// server no longer reports a current one, for example after a Disconnect on timeout.
+        /// Connects when not connected (at first and after a Disconnect on timeout), then logs in
+        /// again whenever there is no session or the server no longer reports a current one.
         /// </summary>
         public void CheckConnection()
         {
@@ -106,7 +106,7 @@ namespace ZenneTix
 
         /// <summary>
         /// Errors are swallowed because this also runs after a timeout, when the session may
-        /// already be broken.
+        /// already be broken. The next call connects and logs in again.
         /// </summary>
         public void Disconnect()
         {
@@ -118,6 +118,8 @@ namespace ZenneTix
             catch (Exception)
             {
             }
+            serviceContent = null;
+            session = null;
         }
 
         /// <summary>
@@ -204,9 +206,15 @@ namespace ZenneTix
             var requestTask = System.Threading.Tasks.Task.Factory.StartNew(() => paramQueriesDictionary[query].Execute(vm, timeout));
 
             // A query that faults or times out comes back as a failed Result, so callers never get
-            // an exception here.
-            if (requestTask.Wait(TimeSpan.FromSeconds(timeout)) && requestTask.IsCompleted)
-                return requestTask.Result;
+            // an exception here: Wait rethrows a fault as AggregateException, handled below.
+            try
+            {
+                if (requestTask.Wait(TimeSpan.FromSeconds(timeout)) && requestTask.IsCompleted)
+                    return requestTask.Result;
+            }
+            catch (AggregateException)
+            {
+            }
 
             if (requestTask.IsFaulted)
             {

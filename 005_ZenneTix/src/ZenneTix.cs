@@ -156,8 +156,8 @@ namespace ZenneTix
                 }
 
                 // Unlike the two attempts above, this load is not wrapped, so its failure surfaces
-                // from the resolve event.
-                if (!isLoaded)
+                // from the resolve event; the GAC holds only VMware.Vim, so another name stays null.
+                if (!isLoaded && assemblyName == "VMware.Vim")
                     asm = Assembly.Load("VMware.Vim, Version=6.0.0.0, Culture=neutral, PublicKeyToken=10980b081e887e9f");
 
                 return asm;

@@ -32,6 +32,11 @@ namespace VMware.Vim
 
         public int SessionCount { get { lock (Sessions) return Sessions.Count; } }
 
+        /// <summary>
+        /// Milliseconds that each search for objects takes, as on a slow server.
+        /// </summary>
+        public int Latency { get; set; }
+
         public HostSystem AddHost(string name, long memoryMB) =>
             Add(new HostSystem { Hardware = new HostHardwareInfo { MemorySize = memoryMB << 20 }, Datastore = new ManagedObjectReference[0] }, "host", name);
 

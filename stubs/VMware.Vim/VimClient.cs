@@ -92,9 +92,13 @@ namespace VMware.Vim
         }
 
         /// <summary>
-        /// Drops the session locally; the client can log in again.
+        /// Drops the session and the server locally; the client must Connect again.
         /// </summary>
-        public void Disconnect() => session = null;
+        public void Disconnect()
+        {
+            session = null;
+            server = null;
+        }
 
         /// <summary>
         /// The session manager can be read without a session; any other object needs one. Null
@@ -102,6 +106,8 @@ namespace VMware.Vim
         /// </summary>
         public ViewBase GetView(ManagedObjectReference moRef, string[] properties)
         {
+            if (server == null)
+                throw new InvalidOperationException("The client is not connected.");
             if (moRef.Type == "SessionManager")
             {
                 bool live;
@@ -120,6 +126,7 @@ namespace VMware.Vim
         public List<EntityViewBase> FindEntityViews(Type viewType, ManagedObjectReference beginEntity, NameValueCollection filter, string[] properties)
         {
             Authenticated();
+            System.Threading.Thread.Sleep(server.Latency);
             return server.Entities.Where(viewType.IsInstanceOfType).ToList();
         }
 
