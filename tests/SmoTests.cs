@@ -25,6 +25,7 @@ namespace Tests
                 .AddDatabase("old", DatabaseStatus.Offline | DatabaseStatus.AutoClosed)
                 .AddDatabase("solo", DatabaseStatus.Normal, DatabaseUserAccess.Single);
             var checker = Checker("SQLST");
+            Assert.Equal(new WsSMOCh.ConnectionProperties { Instance = "SQLST" }.GetHashCode(), new WsSMOCh.ConnectionProperties { Instance = "sqlst" }.GetHashCode());
             Assert.Equal("Normal", Host.Run(checker, "sqlst", "app", "Status").ResultString);
             Assert.Equal("Offline, AutoClosed", Host.Run(checker, "sqlst", "old", "status").ResultString);
             var solo = Host.Run(checker, "sqlst", "solo", "STATUS");

@@ -91,10 +91,8 @@ namespace WsSMOCh
         //     A hash code for the current System.Object.
         public override int GetHashCode()
         {
-            // Hashes only Instance, which stays consistent with Equals because equal objects share
-            // an Instance; but the ordinal hash can differ for "SRV" and "srv", which Equals
-            // treats as equal.
-            return Instance.GetHashCode();
+            // Hashes only Instance, ignoring case as Equals does, so "SRV" and "srv" hash alike.
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(Instance);
         }
         #endregion
     }
