@@ -58,7 +58,7 @@ namespace VMware.Vim
         private UserSession session;
 
         /// <summary>
-        /// Milliseconds; kept only, since the stand-in does not wait.
+        /// Milliseconds; kept only, since the stand-in never times out.
         /// </summary>
         public int ServiceTimeout { get; set; }
 
